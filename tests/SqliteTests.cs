@@ -12,10 +12,7 @@ namespace ZALRAVAN.Wheels.Sql.Tests
         private static SqliteDriver NewDatabase(string sql)
         {
             string cs = "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            foreach (string statement in sql.Split(';'))
-            {
-                new SqlQuery(new SqliteDriver(cs), statement).Execute();
-            }
+            new SqlQuery(new SqliteDriver(cs), sql).Execute();
             return new SqliteDriver(cs);
         }
 
