@@ -1,6 +1,7 @@
 using System;
 using ZALRAVAN.Wheels.Sql;
 using ZALRAVAN.Wheels.Sql.MySql;
+using ZALRAVAN.Wheels.Sql.Oracle;
 using ZALRAVAN.Wheels.Sql.Sqlite;
 using ZALRAVAN.Wheels.Sql.SqlServer;
 
@@ -22,11 +23,12 @@ namespace ZALRAVAN.Wheels.Sql.Example
                     case "mysql": drv = new MySqlDriver(args[1]); break;
                     case "sqlite": drv = new SqliteDriver(args[1]); break;
                     case "sqlserver": drv = new SqlServerDriver(args[1]); break;
+                    case "oracle": drv = new OracleDriver(args[1]); break;
                 }
             }
             if (drv == null)
             {
-                Console.WriteLine("usage: example mysql|sqlite|sqlserver \"CONNECTION STRING\" [\"SQL\" [name=value ...]]");
+                Console.WriteLine("usage: example mysql|sqlite|sqlserver|oracle \"CONNECTION STRING\" [\"SQL\" [name=value ...]]");
                 return 1;
             }
 
