@@ -26,6 +26,7 @@ namespace ZALRAVAN.Wheels.Sql.Tests
             TableInfo orders = drv.DatabaseInfo.Tables["orders"];
             Assert.True(orders.Columns["id"].Primary);
             Assert.True(orders.Columns["id"].AutoIncrement);
+            Assert.True(orders.Columns["id"].Signed);
             ColumnInfo name = orders.Columns["name"];
             Assert.Equal(40, name.MaxLength);
             Assert.False(name.AllowNull);

@@ -50,7 +50,7 @@ namespace ZALRAVAN.Wheels.Sql.Oracle
 
         public override string LimitQuery(string query, int offset, int count)
         {
-            throw new NotImplementedException();
+            return query + " OFFSET " + offset + " ROWS FETCH NEXT " + count + " ROWS ONLY";
         }
 
         public override void InitializeDatabaseInfo()

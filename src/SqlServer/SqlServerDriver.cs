@@ -41,7 +41,7 @@ namespace ZALRAVAN.Wheels.Sql.SqlServer
 
         public override string LimitQuery(string query, int offset, int count)
         {
-            throw new NotImplementedException();
+            return query + " OFFSET " + offset + " ROWS FETCH NEXT " + count + " ROWS ONLY";
         }
 
         /// <summary>Retrieves infomation about all database tables and their columns.</summary>

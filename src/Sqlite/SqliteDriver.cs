@@ -110,8 +110,7 @@ namespace ZALRAVAN.Wheels.Sql.Sqlite
                         column.AutoIncrement = true;
                     }
 
-                    // Every SQLite column is reported as unsigned.
-                    column.Signed = false;
+                    column.Signed = true;
                     // An empty or DBNull length does not parse, and TryParse then leaves MaxLength
                     // at 0.
                     long.TryParse(row["CHARACTER_MAXIMUM_LENGTH"].ToString(), out column.MaxLength);
