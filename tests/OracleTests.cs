@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 using ZALRAVAN.Wheels.Sql.Oracle;
@@ -14,9 +12,7 @@ namespace ZALRAVAN.Wheels.Sql.Tests
 
         private static OracleDriver NewDatabase(string sql)
         {
-            string cs = "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            new SqlQuery(new OracleDriver(cs), sql).Execute();
-            return new OracleDriver(cs);
+            return QueryChecks.NewDatabase(cs => new OracleDriver(cs), sql);
         }
 
         [Fact]

@@ -1,14 +1,24 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace ZALRAVAN.Wheels.Sql.Tests
 {
     /// <summary>
-    /// The query jobs, run through any driver on an empty table items (id auto-numbered, name).
+    /// The query jobs, run through any driver on an empty table items (id auto-numbered, name), and
+    /// new file databases for the SQLite and Oracle tests.
     /// </summary>
     internal static class QueryChecks
     {
+
+        /// <summary>Runs sql on a new file database, then returns a driver that read it.</summary>
+        public static T NewDatabase<T>(Func<string, T> newDriver, string sql) where T : SqlDriver
+        {
+            string cs = "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+            new SqlQuery(newDriver(cs), sql).Execute();
+            return newDriver(cs);
+        }
 
         public static void Run(SqlDriver drv)
         {

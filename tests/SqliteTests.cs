@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 using ZALRAVAN.Wheels.Sql.Sqlite;
@@ -11,9 +10,7 @@ namespace ZALRAVAN.Wheels.Sql.Tests
 
         private static SqliteDriver NewDatabase(string sql)
         {
-            string cs = "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-            new SqlQuery(new SqliteDriver(cs), sql).Execute();
-            return new SqliteDriver(cs);
+            return QueryChecks.NewDatabase(cs => new SqliteDriver(cs), sql);
         }
 
         [Fact]
