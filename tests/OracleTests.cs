@@ -19,11 +19,9 @@ namespace ZALRAVAN.Wheels.Sql.Tests
         public void ReadsSchema()
         {
             OracleDriver drv = NewDatabase(
-                "CREATE TABLE ORDERS (ID NUMBER(10) NOT NULL, NAME VARCHAR2(40) NOT NULL, NOTE VARCHAR2(200));" +
-                "CREATE UNIQUE INDEX PK_ORDERS ON ORDERS (ID);" +
-                "CREATE INDEX ORDERS_NAME ON ORDERS (NAME);" +
-                "CREATE TABLE ORDER_LINES (ORDER_ID NUMBER(10) NOT NULL, LINE NUMBER(5) NOT NULL);" +
-                "CREATE UNIQUE INDEX ORDER_LINES_PK ON ORDER_LINES (ORDER_ID, LINE)");
+                "CREATE TABLE ORDERS (ID NUMBER(10) NOT NULL PRIMARY KEY, NAME VARCHAR2(40) NOT NULL, NOTE VARCHAR2(200));" +
+                "CREATE UNIQUE INDEX PK_ORDERS_NAME ON ORDERS (NAME);" +
+                "CREATE TABLE ORDER_LINES (ORDER_ID NUMBER(10) NOT NULL, LINE NUMBER(5) NOT NULL, PRIMARY KEY (ORDER_ID, LINE))");
 
             TableInfo orders = drv.DatabaseInfo.Tables["ORDERS"];
             ColumnInfo id = orders.Columns["ID"];

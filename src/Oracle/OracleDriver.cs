@@ -103,8 +103,8 @@ namespace ZALRAVAN.Wheels.Sql.Oracle
                 }
 
                 // USER_CONS_COLUMNS lists columns of every constraint type. Primary keys are
-                // picked out below by constraint name alone.
-                columnsQuery = "select TABLE_NAME, COLUMN_NAME, CONSTRAINT_NAME from USER_CONS_COLUMNS";
+                // picked out below by the CONSTRAINT_TYPE that USER_CONSTRAINTS gives them.
+                columnsQuery = "select c.TABLE_NAME, c.COLUMN_NAME, k.CONSTRAINT_TYPE from USER_CONS_COLUMNS c join USER_CONSTRAINTS k on k.CONSTRAINT_NAME = c.CONSTRAINT_NAME";
                 q = new SqlQuery(this);
                 q.Query = columnsQuery;
                 rows = q.GetRecordList();
@@ -113,11 +113,10 @@ namespace ZALRAVAN.Wheels.Sql.Oracle
                 {
                     string tableName = row["TABLE_NAME"].ToString();
                     string columnName = row["COLUMN_NAME"].ToString();
-                    string indexName = row["CONSTRAINT_NAME"].ToString();
+                    string constraintType = row["CONSTRAINT_TYPE"].ToString();
 
-                    // For a table ORDERS, names such as "PK_ORDERS" or "ORDERS_PK" match. Any
-                    // constraint named this way is treated as a primary key.
-                    if (indexName.StartsWith("PK_") || indexName.EndsWith("_PK"))
+                    // "P" marks a primary key constraint, whatever its name.
+                    if (constraintType == "P")
                     {
                         // The table and column must be present from the first query, or the
                         // indexer throws KeyNotFoundException.

@@ -35,7 +35,7 @@ namespace ZALRAVAN.Wheels.Sql.SqlServer
         {
             get
             {
-                return "SELECT @@IDENTITY";
+                return "SELECT SCOPE_IDENTITY()";
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for System.Data.OracleClient and an Oracle server, which cannot be had here. The data
 // is kept in a SQLite file: the connection string is SQLite's ("Data Source=FILE"), every member
-// hands on to a SQLiteConnection, and Open serves the two data dictionary views that OracleDriver
+// hands on to a SQLiteConnection, and Open serves the data dictionary views that OracleDriver
 // reads, computed from the SQLite catalog.
 using System.Data;
 using System.Data.Common;
@@ -18,6 +18,8 @@ namespace System.Data.OracleClient
         /// USER_TAB_COLUMNS: one row per table column, with the declared type split into
         /// DATA_TYPE and DATA_LENGTH ("VARCHAR2(40)" gives VARCHAR2 and 40, "TEXT" gives TEXT and 0).
         /// USER_CONS_COLUMNS: one row per column of each index, named as the index is.
+        /// USER_CONSTRAINTS: one row per unique index, CONSTRAINT_TYPE "P" for the primary key's
+        /// (system-named, as SQLite names it) and "U" for the others.
         /// </summary>
         private const string DictionaryViews =
             "CREATE TEMP VIEW IF NOT EXISTS USER_TAB_COLUMNS AS " +
@@ -30,7 +32,12 @@ namespace System.Data.OracleClient
             "CREATE TEMP VIEW IF NOT EXISTS USER_CONS_COLUMNS AS " +
             "SELECT t.name AS TABLE_NAME, c.name AS COLUMN_NAME, i.name AS CONSTRAINT_NAME " +
             "FROM main.sqlite_schema t, pragma_index_list(t.name) i, pragma_index_info(i.name) c " +
-            "WHERE t.type = 'table'";
+            "WHERE t.type = 'table';" +
+            "CREATE TEMP VIEW IF NOT EXISTS USER_CONSTRAINTS AS " +
+            "SELECT i.name AS CONSTRAINT_NAME, t.name AS TABLE_NAME, " +
+            "CASE WHEN i.origin = 'pk' THEN 'P' ELSE 'U' END AS CONSTRAINT_TYPE " +
+            "FROM main.sqlite_schema t, pragma_index_list(t.name) i " +
+            "WHERE t.type = 'table' AND i.\"unique\"";
 
         private SQLiteConnection connection = new SQLiteConnection();
 
