@@ -236,7 +236,7 @@ namespace ZALRAVAN.Wheels.Sql
         {
             // This hides the List indexer when the object is typed as RecordList. Through
             // List<Record> the base setter is still reachable.
-            get { return (Record)base[index]; }
+            get { return base[index]; }
         }
     }
 
