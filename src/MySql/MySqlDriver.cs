@@ -101,25 +101,25 @@ namespace ZALRAVAN.Wheels.Sql.MySql
                     // This needs an exact match, so EXTRA text holding more than "auto_increment"
                     // is not recognised.
                     column.AutoIncrement = (row["EXTRA"].ToString() == "auto_increment");
-                    string fcol = row["COLUMN_TYPE"].ToString();
+                    string columnType = row["COLUMN_TYPE"].ToString();
                     // COLUMN_TYPE carries the sign, for example "int(10) unsigned".
-                    column.Signed = !fcol.Contains("unsigned");
+                    column.Signed = !columnType.Contains("unsigned");
                     long.TryParse(row["CHARACTER_MAXIMUM_LENGTH"].ToString(), out column.MaxLength);
                     // CHARACTER_MAXIMUM_LENGTH is empty for numeric types, so TryParse has left
                     // MaxLength at 0.
-                    if (column.MaxLength == 0 && fcol.Contains("("))
+                    if (column.MaxLength == 0 && columnType.Contains("("))
                     {
                         // numeric types return no maximum length;
                         // attempt a dirty parse of e.g. int(32) -> 32 through regex
-                        string parmax = Regex.Replace(fcol, @"^.*\(([^\(]+)\).*$", "$1");
+                        string lengthText = Regex.Replace(columnType, @"^.*\(([^\(]+)\).*$", "$1");
                         // Regex.Replace returns the input unchanged when the pattern does not
                         // match. Equality therefore means no parenthesised part was found.
-                        if (parmax != fcol)
+                        if (lengthText != columnType)
                         {
                             // The greedy ^.* takes the last parenthesised group. "int(11)
                             // unsigned" gives 11, while "decimal(10,2)" gives "10,2", which fails
                             // to parse and leaves 0.
-                            long.TryParse(parmax, out column.MaxLength);
+                            long.TryParse(lengthText, out column.MaxLength);
                         }
                     }
 
