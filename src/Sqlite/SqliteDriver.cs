@@ -14,7 +14,7 @@ namespace ZALRAVAN.Wheels.Sql.Sqlite
         /// Type.GetType returns null here when the assembly cannot be loaded. GetConnection checks
         /// for null, so the error appears on first connect.
         /// </summary>
-        private static Type SqliteConnectionType = Type.GetType("System.Data.SQLite.SQLiteConnection, System.Data.SQlite");
+        private static Type SqliteConnectionType = Type.GetType("System.Data.SQLite.SQLiteConnection, System.Data.SQLite");
         
         public SqliteDriver(string connectionString)
         {
